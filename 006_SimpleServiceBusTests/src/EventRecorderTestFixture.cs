@@ -1,6 +1,6 @@
 using System;
 using NUnit.Framework;
-using Is=NUnit.Framework.SyntaxHelpers.Is;
+using Is=NUnit.Framework.Is;
 
 namespace SimpleServiceBus.Tests
 {

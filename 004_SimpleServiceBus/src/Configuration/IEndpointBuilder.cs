@@ -9,7 +9,6 @@ namespace SimpleServiceBus.Configuration
   using Endpoint.Management;
   using Endpoint.Management.Monitoring;
   using Endpoint.Metadata;
-  using Utilities.Diagnostics;
   using Utilities.ObjectBuilder;
 
   /// <summary>

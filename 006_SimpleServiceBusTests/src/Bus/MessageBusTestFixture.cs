@@ -10,7 +10,6 @@ using SimpleServiceBus.Messages.ControlMessages;
 using SimpleServiceBus.Messages.Subscriptions;
 using SimpleServiceBus.Tests.Stubs;
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using Rhino.Mocks;
 
 namespace SimpleServiceBus.Tests.Bus
@@ -266,7 +265,7 @@ namespace SimpleServiceBus.Tests.Bus
 
             try
             {
-                factory.Stub(action => action.CreatePipelineFor(bus.DummyEnvelopeToSend, PipelineDirection.Out)).Return(pipeline);
+                factory.Stub(action => action.CreatePipelineFor(bus.DummyEnvelopeToSend, PipelineDirection.Send)).Return(pipeline);
                 // The callback returned by Send must be the one registered under the outgoing
                 // message ID, not a new one.
                 correlationManager.Stub(action => action.Register(bus.DummyEnvelopeToSend.MessageID)).Return(new Callback(bus.DummyEnvelopeToSend.MessageID));
@@ -275,7 +274,7 @@ namespace SimpleServiceBus.Tests.Bus
 
                 var callback = bus.Send(message, "destination");
 
-                factory.AssertWasCalled(action => action.CreatePipelineFor(bus.DummyEnvelopeToSend, PipelineDirection.Out));
+                factory.AssertWasCalled(action => action.CreatePipelineFor(bus.DummyEnvelopeToSend, PipelineDirection.Send));
                 pipeline.AssertWasCalled(action => action.ProcessMessage());
                 correlationManager.AssertWasCalled(action => action.Register(bus.DummyEnvelopeToSend.MessageID));
                 
@@ -479,7 +478,7 @@ namespace SimpleServiceBus.Tests.Bus
             var msg = new MessageEnvelope();
 
             // Incoming messages must get a pipeline built for the In direction.
-            factory.Stub(action => action.CreatePipelineFor(msg, PipelineDirection.In)).Return(pipeline);
+            factory.Stub(action => action.CreatePipelineFor(msg, PipelineDirection.Receive)).Return(pipeline);
 
             bus.Start();
             
@@ -487,7 +486,7 @@ namespace SimpleServiceBus.Tests.Bus
             {
                 bus.PublicHandleMessage(msg);
 
-                factory.AssertWasCalled(action => action.CreatePipelineFor(msg, PipelineDirection.In));
+                factory.AssertWasCalled(action => action.CreatePipelineFor(msg, PipelineDirection.Receive));
                 pipeline.AssertWasCalled(action => action.ProcessMessage());
             }
             finally

@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.IO;
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using SimpleServiceBus.Configuration;
 using SimpleServiceBus.Endpoint.Management.Monitoring;
 using SimpleServiceBus.Endpoints.Msmq;

@@ -7,7 +7,7 @@ using SimpleServiceBus.Server.Management.EndpointMonitor;
 using SimpleServiceBus.Tests.Stubs;
 using SimpleServiceBus.Messages;
 using SimpleServiceBus.Messages.Management.Monitoring;
-using Is = NUnit.Framework.SyntaxHelpers.Is;
+using Is = NUnit.Framework.Is;
 
 namespace SimpleServiceBus.Tests.Server
 {

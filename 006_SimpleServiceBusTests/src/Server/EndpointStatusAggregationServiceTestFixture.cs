@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using SimpleServiceBus.Configuration;
 using SimpleServiceBus.Messages.Management.Monitoring;
 using SimpleServiceBus.Server.Configuration;

@@ -1,6 +1,5 @@
 using System;
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using SimpleServiceBus.Tests.Stubs;
 
 namespace SimpleServiceBus.Tests.Utilities

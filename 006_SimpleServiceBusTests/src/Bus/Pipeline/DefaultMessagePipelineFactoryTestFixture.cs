@@ -1,5 +1,4 @@
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using Rhino.Mocks;
 using SimpleServiceBus.Bus;
 using SimpleServiceBus.Bus.Pipeline;
@@ -37,17 +36,17 @@ namespace SimpleServiceBus.Tests.Bus.Pipeline
 			
 			// create a receive pipeline
 			_endpoint.Stub(action => action.LocalServices).Return(_services);
-			IMessagePipeline rcvPipeline = factory.CreatePipelineFor(new MessageEnvelope(), PipelineDirection.Incoming);
-			Assert.That(rcvPipeline.PipelineDirection, Is.EqualTo(PipelineDirection.Incoming));
+			IMessagePipeline rcvPipeline = factory.CreatePipelineFor(new MessageEnvelope(), PipelineDirection.Receive);
+			Assert.That(rcvPipeline.PipelineDirection, Is.EqualTo(PipelineDirection.Receive));
 
 			// create a send pipeline
 			_endpoint.Stub(action => action.LocalServices).Return(_services);
-			IMessagePipeline sndPipeline = factory.CreatePipelineFor(new MessageEnvelope(), PipelineDirection.Outgoing);
-			Assert.That(sndPipeline.PipelineDirection, Is.EqualTo(PipelineDirection.Outgoing));
+			IMessagePipeline sndPipeline = factory.CreatePipelineFor(new MessageEnvelope(), PipelineDirection.Send);
+			Assert.That(sndPipeline.PipelineDirection, Is.EqualTo(PipelineDirection.Send));
 
 			// cleanup
-			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Incoming);
-			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Outgoing);
+			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Receive);
+			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Send);
 		}
 
 		[Test]
@@ -62,7 +61,7 @@ namespace SimpleServiceBus.Tests.Bus.Pipeline
 
 			// create an "incoming" message pipeline
 			_endpoint.Stub(action => action.LocalServices).Return(_services);
-			IMessagePipeline pipeline = factory.CreatePipelineFor(envelope, PipelineDirection.Incoming);
+			IMessagePipeline pipeline = factory.CreatePipelineFor(envelope, PipelineDirection.Receive);
 
 			// Incoming order matters: deserialize the body first, then local callbacks, then
 			// message handlers.
@@ -72,20 +71,20 @@ namespace SimpleServiceBus.Tests.Bus.Pipeline
 			Assert.That(pipeline.PipelineComponents[2], Is.TypeOf(typeof(MessageHandlerDispatcherComponent)));
 			
 			// cleanup
-			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Incoming);
+			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Receive);
 			// The context keeps the envelope even after the current pipeline has been cleared.
 			Assert.That(pipeline.CurrentContext.MessageEnvelope, Is.SameAs(envelope));
 
 			// create a sending pipeline
 			_endpoint.Stub(action => action.LocalServices).Return(_services);
-			pipeline = factory.CreatePipelineFor(envelope, PipelineDirection.Outgoing);
+			pipeline = factory.CreatePipelineFor(envelope, PipelineDirection.Send);
 
 			// Outgoing messages only get body serialization.
 			Assert.That(pipeline.PipelineComponents.Count, Is.EqualTo(1));
 			Assert.That(pipeline.PipelineComponents[0], Is.TypeOf(typeof(MessageBodySerializationComponent)));
 
 			// cleanup
-			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Outgoing);
+			MessagePipeline.ClearCurrentPipeline(PipelineDirection.Send);
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using Rhino.Mocks;
 using SimpleServiceBus.Bus.Subscriptions;
 using SimpleServiceBus.Endpoint;

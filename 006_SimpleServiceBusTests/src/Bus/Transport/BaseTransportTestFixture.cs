@@ -1,6 +1,5 @@
 using System;
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using SimpleServiceBus.Bus;
 using SimpleServiceBus.Bus.Transport;
 using SimpleServiceBus.Tests.Stubs;

@@ -1,6 +1,6 @@
 using NUnit.Framework;
 using SimpleServiceBus.Endpoint.Management.Monitoring;
-using Is = NUnit.Framework.SyntaxHelpers.Is;
+using Is = NUnit.Framework.Is;
 
 namespace SimpleServiceBus.Tests.Endpoint.Management
 {

@@ -1,6 +1,5 @@
 using System;
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using Rhino.Mocks;
 using SimpleServiceBus.Bus;
 using SimpleServiceBus.Bus.MessageManagement.Callbacks;

@@ -5,9 +5,7 @@ using SimpleServiceBus.Bus.MessageManagement.Callbacks;
 using SimpleServiceBus.Bus.Pipeline;
 using SimpleServiceBus.Bus.Pipeline.PipelineComponents;
 using SimpleServiceBus.Messages;
-using SimpleServiceBus.Tests.Messages;
 using SimpleServiceBus.Tests.Stubs;
-using SimpleServiceBus.Utilities.SerializableException;
 
 namespace SimpleServiceBus.Tests.Bus.Pipeline.PipelineComponents
 {

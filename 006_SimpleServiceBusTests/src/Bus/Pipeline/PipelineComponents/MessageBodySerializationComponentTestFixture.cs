@@ -4,8 +4,6 @@ using SimpleServiceBus.Bus;
 using SimpleServiceBus.Bus.MessageManagement.Serialization;
 using SimpleServiceBus.Bus.Pipeline;
 using SimpleServiceBus.Bus.Pipeline.PipelineComponents;
-using SimpleServiceBus.Tests.Configuration.Builders;
-using SimpleServiceBus.Tests.Messages;
 using SimpleServiceBus.Tests.Stubs;
 
 namespace SimpleServiceBus.Tests.Bus.Pipeline.PipelineComponents

@@ -1,5 +1,4 @@
 using NUnit.Framework;
-using NUnit.Framework.SyntaxHelpers;
 using SimpleServiceBus.StructureMap;
 using SimpleServiceBus.Utilities.ObjectBuilder;
 using StructureMap;

@@ -1,0 +1,21 @@
+namespace SimpleServiceBus.Bus.MessageManagement.Serialization
+{
+  using System.IO;
+  using System.Runtime.Serialization.Formatters.Binary;
+
+  /// <summary>
+  /// Serializes [Serializable] messages with the BinaryFormatter.
+  /// </summary>
+  public class BinaryMessageSerializer : IMessageSerializer
+  {
+    public void Serialize(object messages, Stream stream)
+    {
+      new BinaryFormatter().Serialize(stream, messages);
+    }
+
+    public object Deserialize(Stream stream)
+    {
+      return new BinaryFormatter().Deserialize(stream);
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace SimpleServiceBus.Messages.Management.Monitoring
+{
+    public enum MeasurementDataType
+    {
+        Numeric,
+        Boolean,
+        DateTime
+    }
+}

@@ -1,0 +1,10 @@
+namespace SimpleServiceBus.Tests.Bus.MessageManagement
+{
+    public interface IMessageFamily_A
+    {
+    }
+
+    public interface IMessageFamily_B
+    {
+    }
+}
