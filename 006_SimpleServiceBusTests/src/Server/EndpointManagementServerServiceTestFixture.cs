@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using NUnit.Framework;
 using SimpleServiceBus.Configuration;
+using SimpleServiceBus.Persistence.Domain.Management.Repositories;
 using SimpleServiceBus.Server.Configuration;
 using SimpleServiceBus.Server.Management.EndpointMonitor;
 using SimpleServiceBus.Tests.Stubs;
@@ -21,7 +22,7 @@ namespace SimpleServiceBus.Tests.Server
         private static TestEndpoint CreateEndpoint()
         {
             IEndpointBuilder builder = TestEndpoint.ConfigureEndpoint();
-            builder.ConfigureEndpointAsEndpointMonitor(TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(10));
+            EndpointMonitorConfiguration.ConfigureEndpointAsEndpointMonitor(builder, TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(10));
             // Status persistence goes to a test repository instead of a real store.
             builder.RegisterService<IEndpointStatusRepository, TestStatusRepository>();
             var endpoint = builder.Endpoint as TestEndpoint;

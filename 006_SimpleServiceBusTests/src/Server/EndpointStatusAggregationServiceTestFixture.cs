@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NUnit.Framework;
 using SimpleServiceBus.Configuration;
+using SimpleServiceBus.Persistence.Domain.Management.Repositories;
 using SimpleServiceBus.Messages.Management.Monitoring;
 using SimpleServiceBus.Server.Configuration;
 using SimpleServiceBus.Server.Management.EndpointMonitor;

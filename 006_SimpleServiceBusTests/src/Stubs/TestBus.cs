@@ -2,12 +2,15 @@ using System.Collections.Generic;
 using System.Linq;
 using SimpleServiceBus.Bus;
 using SimpleServiceBus.Bus.MessageManagement.Callbacks;
+using SimpleServiceBus.Bus.Pipeline;
+using SimpleServiceBus.Bus.Pipeline.PipelineComponents;
 using SimpleServiceBus.Endpoint;
 
 namespace SimpleServiceBus.Tests.Stubs
 {
     /// <summary>
-    /// Bus that only records what is sent and published.
+    /// Bus that only records what is sent and published; ReceiveMessage hands a message to the
+    /// endpoint's handlers.
     /// </summary>
     public class TestBus : EndpointServiceBase, IMessageBus
     {
@@ -24,6 +27,16 @@ namespace SimpleServiceBus.Tests.Stubs
         public SentMessage LastPublished
         {
             get { lock (PublishedMessages) return PublishedMessages.LastOrDefault(); }
+        }
+
+        public void ReceiveMessage(object message)
+        {
+            using (var pipeline = new MessagePipeline())
+            {
+                pipeline.Initialize(new MessageEnvelope { Body = message }, Endpoint, PipelineDirection.Receive,
+                                    new MessageHandlerDispatcherComponent());
+                pipeline.ProcessMessage();
+            }
         }
 
         public void Publish(object message)
