@@ -85,8 +85,8 @@ namespace SimpleServiceBus.Tests.Config
             // the Is.Not.Null check.
             PerfCounterProbe pProbe = epConfig.StatusProbes[1].CreateProbeFromConfiguration() as PerfCounterProbe;
             Assert.That(pProbe, Is.Not.Null);
-            Assert.That(pProbe.Category, Is.EqualTo("Memory"));
-            Assert.That(pProbe.Counter, Is.EqualTo("Available MBytes"));
+            Assert.That(pProbe.Category, Is.EqualTo("Mono Memory"));
+            Assert.That(pProbe.Counter, Is.EqualTo("Available Physical Memory"));
             Assert.That(pProbe.Instance, Is.EqualTo(string.Empty));
             // Reads a live Windows performance counter, so the test needs the Memory category to
             // be available and readable.

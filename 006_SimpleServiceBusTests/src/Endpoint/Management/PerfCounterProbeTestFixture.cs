@@ -15,8 +15,8 @@ namespace SimpleServiceBus.Tests.Endpoint.Management
                             {
                                 Name = "PercentProcessorTime",
                                 UnitOfMeasurement = "Percent",
-                                Category = "Memory",
-                                Counter = "Available MBytes",
+                                Category = "Mono Memory",
+                                Counter = "Available Physical Memory",
                                 Instance = ""
                             };
 
