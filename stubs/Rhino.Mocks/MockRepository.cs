@@ -1,6 +1,6 @@
 // Stand-in for Rhino.Mocks 3.5, which no package registry serves. It holds only the members the
 // tests call: stubs of interfaces and classes built with Castle DynamicProxy, Stub(..).Return(..),
-// IgnoreArguments() and AssertWasCalled(..). Stub properties keep the values set on them.
+// IgnoreArguments() and AssertWasCalled(..).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -142,7 +142,6 @@ namespace Rhino.Mocks
     {
         public readonly List<Call> Expectations = new List<Call>();
         private readonly List<Call> _calls = new List<Call>();
-        private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
         private Call _recorded;
 
         public Call Record<T>(T mock, Action<T> action)
@@ -182,16 +181,8 @@ namespace Rhino.Mocks
             Call expectation;
             lock (Expectations)
                 expectation = Expectations.FirstOrDefault(e => e.Matches(call));
-            string name = call.Method.Name;
-            lock (_properties)
-            {
-                if (expectation != null)
-                    invocation.ReturnValue = expectation.ReturnValue;
-                else if (name.StartsWith("get_") && _properties.ContainsKey(name.Substring(4)))
-                    invocation.ReturnValue = _properties[name.Substring(4)];
-                else if (name.StartsWith("set_") && call.Arguments.Length == 1)
-                    _properties[name.Substring(4)] = call.Arguments[0];
-            }
+            if (expectation != null)
+                invocation.ReturnValue = expectation.ReturnValue;
         }
     }
 }

@@ -23,6 +23,11 @@ namespace StructureMap
         {
             Container.Inject(typeof(PluginType), instance);
         }
+
+        public static void EjectAllInstancesOf<PluginType>()
+        {
+            Container.EjectAllInstancesOf<PluginType>();
+        }
     }
 
     public static class StructureMapConfiguration

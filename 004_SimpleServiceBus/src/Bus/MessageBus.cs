@@ -13,8 +13,8 @@ namespace SimpleServiceBus.Bus
   /// <summary>
   /// The bus over the endpoint's transport. Outgoing envelopes run through the send pipeline,
   /// received ones through the receive pipeline. With a distributor, a ReadyMessage goes to its
-  /// control address at start and after each message handled, and replies come back through its
-  /// data address.
+  /// control address at start, after each message handled or failed and on resuming, and replies
+  /// come back through its data address.
   /// </summary>
   public class MessageBus : EndpointServiceBase, IDistributorWorker
   {
@@ -119,6 +119,7 @@ namespace SimpleServiceBus.Bus
     public void ContinueSendingReadyMessages()
     {
       _sendReadyMessages = true;
+      SendReadyMessage();
     }
 
     /// <summary>
@@ -138,8 +139,14 @@ namespace SimpleServiceBus.Bus
       if (e.MessageEnvelope.IsInitializationMessageFor(this))
         return;
 
-      HandleMessage(e.MessageEnvelope);
-      SendReadyMessage();
+      try
+      {
+        HandleMessage(e.MessageEnvelope);
+      }
+      finally
+      {
+        SendReadyMessage();
+      }
     }
 
     protected virtual void HandleMessage(MessageEnvelope messageEnvelope)

@@ -3,6 +3,7 @@ namespace SimpleServiceBus.Configuration
   using System;
   using System.Configuration;
   using System.Linq;
+  using Bus;
   using Endpoint;
 
   /// <summary>
@@ -127,14 +128,21 @@ namespace SimpleServiceBus.Configuration
     }
 
     /// <summary>
-    /// Sets the endpoint's metadata, handler and message assemblies and, with a monitor address, its
-    /// status reporting.
+    /// Sets the endpoint's metadata, handler and message assemblies, with a distributor address its
+    /// bus's distributor addresses and, with a monitor address, its status reporting.
     /// </summary>
     protected virtual void Configure(IEndpointBuilder builder)
     {
       builder.Metadata.EndpointID = EndpointID;
       builder.Metadata.ReturnAddress = ReturnAddress;
       builder.Metadata.PoisonMessageAddress = PoisonMessageAddress;
+
+      if (!String.IsNullOrEmpty(DistributorAddress))
+      {
+        var bus = (MessageBus)builder.Endpoint.MessageBus;
+        bus.DistributorControlAddress = DistributorAddress;
+        bus.DistributorDataAddress = DistributorAddress;
+      }
 
       foreach (AssemblyElement handlerAssembly in MessageHandlerAssemblies)
         builder.MessageHandlers.RegisterMessageHandlerAssembly(handlerAssembly.Assembly);

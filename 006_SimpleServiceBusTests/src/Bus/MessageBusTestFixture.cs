@@ -441,6 +441,48 @@ namespace SimpleServiceBus.Tests.Bus
         }
 
         [Test]
+        public void Ready_Message_Is_Sent_On_Resuming_And_After_Failed_Handling_But_Not_While_Paused()
+        {
+            var bus = CreateBus();
+            bus.StubHandleMessage = true;
+            bus.DistributorControlAddress = "notnull";
+
+            var envelope = MockRepository.GenerateStub<MessageEnvelope>();
+
+            envelope.Stub(action => action.IsInitializationMessageFor(bus)).Return(false);
+
+            bus.Start();
+
+            try
+            {
+                bus.Transport.SentMessages.Clear();
+                bus.StopSendingReadyMessages();
+
+                bus.PublicAcceptMessageFromTransport(this, new MessageReceivedEventArgs(envelope));
+
+                Assert.That(bus.Transport.SentMessages.Count, Is.EqualTo(0));
+
+                // Resuming tells the distributor at once that this worker takes work again.
+                bus.ContinueSendingReadyMessages();
+
+                Assert.That(bus.Transport.SentMessages.Count, Is.EqualTo(1));
+                Assert.That(bus.Transport.SentMessages[0].Message.Body, Is.TypeOf(typeof(ReadyMessage)));
+
+                // The failure still reaches the transport, and the worker is ready all the same.
+                bus.HandleMessageException = new InvalidOperationException();
+
+                Assert.Throws<InvalidOperationException>(
+                    () => bus.PublicAcceptMessageFromTransport(this, new MessageReceivedEventArgs(envelope)));
+                Assert.That(bus.Transport.SentMessages.Count, Is.EqualTo(2));
+                Assert.That(bus.Transport.SentMessages[1].Message.Body, Is.TypeOf(typeof(ReadyMessage)));
+            }
+            finally
+            {
+                bus.Stop();
+            }
+        }
+
+        [Test]
         public void When_Message_Received_From_Transport_Will_Discard_Init_Message()
         {
             var bus = CreateBus();

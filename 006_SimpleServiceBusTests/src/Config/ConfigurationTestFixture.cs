@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using NUnit.Framework;
+using SimpleServiceBus.Bus;
 using SimpleServiceBus.Configuration;
 using SimpleServiceBus.Endpoint.Management.Monitoring;
 using SimpleServiceBus.Endpoints.Msmq;
@@ -110,6 +111,11 @@ namespace SimpleServiceBus.Tests.Config
             Assert.That(msmqConfig.Msmq.IsTransactional, Is.EqualTo(false));
             Assert.That(msmqConfig.Msmq.PurgeOnStartup, Is.EqualTo(false));
             Assert.That(msmqConfig.Msmq.InputQueue, Is.EqualTo("MyInputQueue"));
+
+            // The distributor address is both the control and the data address of the built bus.
+            MessageBus bus = (MessageBus)epConfig.CreateEndpoint().MessageBus;
+            Assert.That(bus.DistributorControlAddress, Is.EqualTo("distributor"));
+            Assert.That(bus.DistributorDataAddress, Is.EqualTo("distributor"));
         }
 
         [Test]

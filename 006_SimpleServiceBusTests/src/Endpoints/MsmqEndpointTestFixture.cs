@@ -4,12 +4,17 @@ using System.IO;
 using System.Messaging;
 using System.Threading;
 using NUnit.Framework;
+using SimpleServiceBus.Bus;
 using SimpleServiceBus.Bus.MessageManagement.MessageHandling;
+using SimpleServiceBus.Bus.Transport;
+using SimpleServiceBus.Configuration;
 using SimpleServiceBus.Bus.MessageManagement.Serialization;
 using SimpleServiceBus.Bus.Pipeline;
 using SimpleServiceBus.Endpoint;
+using SimpleServiceBus.Endpoints.Msmq;
 using SimpleServiceBus.Endpoints.Msmq.Configuration;
 using SimpleServiceBus.Messages.Management.Monitoring;
+using SimpleServiceBus.StructureMap;
 using SimpleServiceBus.Tests.Stubs;
 
 namespace SimpleServiceBus.Tests.Endpoints
@@ -67,6 +72,31 @@ namespace SimpleServiceBus.Tests.Endpoints
             {
                 client.Stop();
                 server.Stop();
+            }
+        }
+
+        [Test]
+        public void Endpoint_Built_With_StructureMap_Answers_Ping()
+        {
+            var builder = new EndpointBuilder();
+            IMessagingEndpoint endpoint = builder.CreateEndpoint(new StructureMapObjectBuilder());
+            builder.Metadata.ReturnAddress = ServerQueue;
+            builder.MessageHandlers.RegisterMessageHandlerAssembly(typeof(MessagingEndpoint).Assembly);
+            builder.RegisterService<ITransport>(new MsmqTransport { InputQueue = ServerQueue });
+            endpoint.Start();
+            try
+            {
+                var result = endpoint.MessageBus.Send(new EndpointPingRequest { Message = "container" }, ServerQueue)
+                    .WaitForResponse(TimeSpan.FromSeconds(20));
+
+                Assert.AreEqual("Pong: container", ((EndpointPingResponse)result.Message).Message);
+            }
+            finally
+            {
+                endpoint.Stop();
+                // The endpoint registered its services in StructureMap's process-wide container:
+                // the StructureMap fixture expects no bus there.
+                global::StructureMap.ObjectFactory.EjectAllInstancesOf<IMessageBus>();
             }
         }
 

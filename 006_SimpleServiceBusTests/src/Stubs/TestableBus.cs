@@ -1,3 +1,4 @@
+using System;
 using SimpleServiceBus.Bus;
 using SimpleServiceBus.Endpoint;
 
@@ -17,6 +18,7 @@ namespace SimpleServiceBus.Tests.Stubs
         public MessageEnvelope DummyEnvelopeBeingReceived { get; set; }
         public bool StubHandleMessage { get; set; }
         public bool WasMessageHandled { get; private set; }
+        public Exception HandleMessageException { get; set; }
 
         public new TestTransport Transport
         {
@@ -35,6 +37,8 @@ namespace SimpleServiceBus.Tests.Stubs
 
         protected override void HandleMessage(MessageEnvelope messageEnvelope)
         {
+            if (HandleMessageException != null)
+                throw HandleMessageException;
             if (StubHandleMessage)
                 WasMessageHandled = true;
             else

@@ -14,14 +14,12 @@ namespace SimpleServiceBus.Server.Configuration
     public TimeSpan StatusBroadcastInterval
     {
       get { return (TimeSpan)this["statusBroadcastInterval"]; }
-      set { this["statusBroadcastInterval"] = value; }
     }
 
     [ConfigurationProperty("endpointMonitorInterval", DefaultValue = "00:01:00")]
     public TimeSpan EndpointMonitorInterval
     {
       get { return (TimeSpan)this["endpointMonitorInterval"]; }
-      set { this["endpointMonitorInterval"] = value; }
     }
 
     /// <summary>

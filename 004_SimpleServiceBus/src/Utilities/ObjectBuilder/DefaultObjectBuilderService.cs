@@ -1,5 +1,7 @@
 namespace SimpleServiceBus.Utilities.ObjectBuilder
 {
+  using System;
+
   /// <summary>
   /// Hands every request on to an IObjectBuilder, a DefaultObjectBuilder unless one is given.
   /// </summary>
@@ -22,7 +24,7 @@ namespace SimpleServiceBus.Utilities.ObjectBuilder
       object registered = _objectBuilder.TryBuild(typeof(TService));
       if (registered != null)
         return (TService)registered;
-      return _objectBuilder.Build<DefaultImplementation>();
+      return Activator.CreateInstance<DefaultImplementation>();
     }
 
     public T BuildObject<T>()

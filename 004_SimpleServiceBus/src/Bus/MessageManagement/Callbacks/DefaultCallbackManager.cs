@@ -4,19 +4,32 @@ namespace SimpleServiceBus.Bus.MessageManagement.Callbacks
   using Endpoint;
 
   /// <summary>
-  /// Keeps the registered callbacks by correlation ID until their reply is notified.
+  /// Keeps the registered callbacks by correlation ID until their reply is notified. A reply that
+  /// comes before the caller registers on the callback is kept until it does.
   /// </summary>
   public class DefaultCallbackManager : EndpointServiceBase, ICorrelatedCallbackManager
   {
     private readonly Dictionary<string, BusAsyncResult> _pending = new Dictionary<string, BusAsyncResult>();
+    private readonly Dictionary<string, object> _earlyReplies = new Dictionary<string, object>();
 
     public ICallback Register(string correlationId)
     {
       var callback = new Callback(correlationId);
+      lock (_pending)
+        _pending[correlationId] = null;
       callback.Registered += (sender, e) =>
       {
+        object reply;
         lock (_pending)
-          _pending[e.MessageId] = e.Result;
+        {
+          if (!_earlyReplies.TryGetValue(e.MessageId, out reply))
+          {
+            _pending[e.MessageId] = e.Result;
+            return;
+          }
+          _earlyReplies.Remove(e.MessageId);
+        }
+        e.Result.Complete(0, reply);
       };
       return callback;
     }
@@ -29,6 +42,11 @@ namespace SimpleServiceBus.Bus.MessageManagement.Callbacks
         if (!_pending.TryGetValue(correlationId, out result))
           return;
         _pending.Remove(correlationId);
+        if (result == null)
+        {
+          _earlyReplies[correlationId] = message;
+          return;
+        }
       }
       result.Complete(0, message);
     }

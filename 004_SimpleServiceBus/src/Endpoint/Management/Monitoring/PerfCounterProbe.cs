@@ -4,10 +4,13 @@ namespace SimpleServiceBus.Endpoint.Management.Monitoring
   using Messages.Management.Monitoring;
 
   /// <summary>
-  /// Measures a performance counter, given by its Category, Counter and Instance.
+  /// Measures a performance counter, given by its Category, Counter and Instance. The counter is
+  /// kept across measurements, since a rate counter's first value is always 0.
   /// </summary>
   public class PerfCounterProbe : IEndpointStatusProbe
   {
+    private PerformanceCounter _counter;
+
     public string Name { get; set; }
 
     public string UnitOfMeasurement { get; set; }
@@ -22,15 +25,16 @@ namespace SimpleServiceBus.Endpoint.Management.Monitoring
 
     public EndpointMeasurement TakeMeasurement(IMessagingEndpoint endpoint)
     {
-      using (var counter = new PerformanceCounter(Category, Counter, Instance, true))
-        return new EndpointMeasurement
-               {
-                 Name = Name,
-                 UnitOfMeasurement = UnitOfMeasurement,
-                 DataType = DataType,
-                 CanAggregate = true,
-                 Value = counter.NextValue().ToString()
-               };
+      if (_counter == null)
+        _counter = new PerformanceCounter(Category, Counter, Instance, true);
+      return new EndpointMeasurement
+             {
+               Name = Name,
+               UnitOfMeasurement = UnitOfMeasurement,
+               DataType = DataType,
+               CanAggregate = true,
+               Value = _counter.NextValue().ToString()
+             };
     }
   }
 }

@@ -61,5 +61,20 @@ namespace SimpleServiceBus.Tests.Bus.MessageManagement.Callbacks
             // after.
             Assert.IsTrue(cbExec);
         }
+
+        [Test]
+        public void Reply_Notified_Before_Caller_Registers_Runs_Callback_On_Register()
+        {
+            var manager = new DefaultCallbackManager();
+            var messageId = Guid.NewGuid().ToString();
+            ICallback callback = manager.Register(messageId);
+
+            manager.Notify(messageId, "message");
+
+            object reply = null;
+            callback.Register(ar => reply = ((CompletionResult)ar.AsyncState).Message, null);
+
+            Assert.That(reply, Is.EqualTo("message"));
+        }
     }
 }
