@@ -75,8 +75,12 @@ namespace SimpleServiceBus.Bus.Subscriptions {
         if (subscription == null)
           subscription = new MessageTypeSubscription(messageType);
         // The lookup ran under the read lock; mutating the subscription and the map needs the
-        // writer lock.
+        // writer lock. The upgrade lets another writer in first, so a subscription it stored for
+        // this type meanwhile is the one kept.
         _rwLock.UpgradeToWriterLock(TimeSpan.FromSeconds(10));
+        MessageTypeSubscription stored;
+        if (_subscriptions.TryGetValue(messageType, out stored))
+          subscription = stored;
         subscription.AddSubscribers(subscriberAddress);
         _subscriptions[messageType] = subscription;
       }

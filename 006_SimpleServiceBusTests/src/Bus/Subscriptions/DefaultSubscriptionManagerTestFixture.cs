@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading;
 using NUnit.Framework;
 using Rhino.Mocks;
 using SimpleServiceBus.Bus.Subscriptions;
@@ -99,6 +100,23 @@ namespace SimpleServiceBus.Tests.Bus.Subscriptions
             // subscribers at all.
             Assert.That(manager.GetSubscribersForMessage(new object[] { })[0], Is.EqualTo("s1"));
             Assert.That(manager.GetSubscribersForMessage(3).Count, Is.EqualTo(0));
+        }
+
+        [Test]
+        public void Subscribers_Added_At_Once_To_A_New_Message_Type_Are_All_Kept()
+        {
+            for (int round = 0; round < 100; round++)
+            {
+                DefaultSubscriptionManager manager = CreateManager();
+                var bothReady = new Barrier(2);
+                var other = new Thread(() => { bothReady.SignalAndWait(); manager.SubscribeToMessage(typeof(string), "s2"); });
+                other.Start();
+                bothReady.SignalAndWait();
+                manager.SubscribeToMessage(typeof(string), "s1");
+                other.Join();
+
+                Assert.That(manager.GetSubscribersForMessage("hello").Count, Is.EqualTo(2));
+            }
         }
 
         [Test]
