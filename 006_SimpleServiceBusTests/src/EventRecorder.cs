@@ -180,8 +180,12 @@ namespace SimpleServiceBus.Tests
 			// put the first method argument (the EventRecorder instance) on the stack
 			gen.Emit(OpCodes.Ldarg_0);
 
-			// put the second method argument (the event arguments) on the stack
-			gen.Emit(OpCodes.Ldarg_2);
+			// put the second method argument (the event arguments) on the stack, or null when the
+			// delegate has no EventArgs there
+			if (prms.Length > 2 && typeof(EventArgs).IsAssignableFrom(prms[2]))
+				gen.Emit(OpCodes.Ldarg_2);
+			else
+				gen.Emit(OpCodes.Ldnull);
 
 			// put string (event name) on the stack
 			gen.Emit(OpCodes.Ldstr, evt.Name);

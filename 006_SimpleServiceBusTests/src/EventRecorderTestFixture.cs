@@ -96,6 +96,21 @@ namespace SimpleServiceBus.Tests
             }
         }
 
+        [Test]
+        public void Recorder_Will_Record_Events_Without_EventArgs_With_No_Args()
+        {
+            var eventSource = new DelegateEventSource();
+
+            using (var recorder = new EventRecorder(eventSource))
+            {
+                eventSource.FireEvents("MyTestText");
+
+                Assert.That(recorder.EventHistory.Length, Is.EqualTo(2));
+                Assert.That(recorder.EventHistory[0].Args, Is.Null);
+                Assert.That(recorder.EventHistory[1].Args, Is.Null);
+            }
+        }
+
         #endregion
     }
 
@@ -138,6 +153,18 @@ namespace SimpleServiceBus.Tests
         {
             if (this.eventWithCustomargs != null)
                 this.eventWithCustomargs(this, new TestEventArgs{LoveMe=testText});
+        }
+    }
+
+    public class DelegateEventSource
+    {
+        public event Action<string> OneArgument;
+        public event Action<object, string> TextSecondArgument;
+
+        public void FireEvents(string text)
+        {
+            OneArgument(text);
+            TextSecondArgument(this, text);
         }
     }
 

@@ -39,10 +39,8 @@ namespace SimpleServiceBus.Tests.Utilities
                 ts.Start();
                 ts.Wait.WaitOne();
                 ts.Stop();
-                // Milliseconds is only the milliseconds component, so a duration of 1.1 s would
-                // read as 100.
-                Assert.That(ts.Duration.Milliseconds, Is.GreaterThanOrEqualTo(100));
-                Assert.That(ts.Duration.Milliseconds, Is.LessThanOrEqualTo(150));
+                Assert.That(ts.Duration.TotalMilliseconds, Is.GreaterThanOrEqualTo(100));
+                Assert.That(ts.Duration.TotalMilliseconds, Is.LessThanOrEqualTo(150));
             }
         }
     }
