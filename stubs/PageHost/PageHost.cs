@@ -1,4 +1,4 @@
-// Stand-in for the ASP.NET host of 003_SampleAsyncWebClient. Mono's own host would crash on the
+// Stand-in for the ASP.NET host of SampleAsyncWebClient. Mono's own host would crash on the
 // page's reply, since its Page.EndAsyncTaskCallback takes the async result's AsyncState for a
 // PageAsyncTask. This host does ASP.NET's part for one request: it starts the application with
 // Web.config as its configuration, fills the two text boxes from its arguments, clicks Ping, runs
