@@ -25,8 +25,7 @@ namespace SimpleServiceBus.Tests.Server
             EndpointMonitorConfiguration.ConfigureEndpointAsEndpointMonitor(builder, TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(10));
             // Status persistence goes to a test repository instead of a real store.
             builder.RegisterService<IEndpointStatusRepository, TestStatusRepository>();
-            var endpoint = builder.Endpoint as TestEndpoint;
-            return endpoint;
+            return builder.Endpoint as TestEndpoint;
         }
 
         [Test]

@@ -22,8 +22,7 @@ namespace SimpleServiceBus.Tests.Bus.Subscriptions
         {
             var bus = MockRepository.GenerateStub<SimpleServiceBus.Bus.IMessageBus>();
             var repo = MockRepository.GenerateStub<ISubscriptionRepository>();
-            var manager = new DefaultSubscriptionManager(bus, repo);
-            return manager;
+            return new DefaultSubscriptionManager(bus, repo);
         }
 
 

@@ -30,9 +30,7 @@ namespace SimpleServiceBus.Bus.Pipeline
                          new MessageHandlerDispatcherComponent(),
                        };
 
-      var pipeline = CreatePipeline(messageEnvelope, PipelineDirection.Receive, components);
-
-      return pipeline;
+      return CreatePipeline(messageEnvelope, PipelineDirection.Receive, components);
     }
 
     public virtual IMessagePipeline CreateSendPipelineFor(MessageEnvelope messageEnvelope)
@@ -43,9 +41,7 @@ namespace SimpleServiceBus.Bus.Pipeline
                          new MessageBodySerializationComponent(),
                        };
 
-      var pipeline = CreatePipeline(messageEnvelope, PipelineDirection.Send, components);
-
-      return pipeline;
+      return CreatePipeline(messageEnvelope, PipelineDirection.Send, components);
     }
 
     protected virtual IMessagePipeline CreatePipeline(MessageEnvelope messageEnvelope,

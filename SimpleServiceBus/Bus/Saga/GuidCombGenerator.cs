@@ -38,9 +38,7 @@ namespace SimpleServiceBus.Bus.Saga
       // bytes of the GUID.
       Array.Copy(msecsArray, msecsArray.Length - 4, guidArray, guidArray.Length - 4, 4);
 
-      var guidString = new Guid(guidArray);
-
-      return guidString;
+      return new Guid(guidArray);
     }
   }
 }

@@ -59,8 +59,7 @@ namespace SimpleServiceBus.Bus.Subscriptions
         // subscribers.
         using (new ReaderLock(_rwLock, TimeSpan.FromSeconds(10)))
         {
-            var subscribers = _subscribers.Keys.ToArray();
-            return subscribers;          
+            return _subscribers.Keys.ToArray();
         }
       }
     }

@@ -133,8 +133,7 @@ namespace SimpleServiceBus.Bus.Transport {
     }
 
     public virtual MessageEnvelope CreateEmptyMessageEnvelope() {
-      MessageEnvelope msg = new MessageEnvelope();
-      return msg;
+      return new MessageEnvelope();
     }
 
 
