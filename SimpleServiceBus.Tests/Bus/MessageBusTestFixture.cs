@@ -519,7 +519,7 @@ namespace SimpleServiceBus.Tests.Bus
 
             var msg = new MessageEnvelope();
 
-            // Incoming messages must get a pipeline built for the In direction.
+            // Incoming messages must get a pipeline built for the Receive direction.
             factory.Stub(action => action.CreatePipelineFor(msg, PipelineDirection.Receive)).Return(pipeline);
 
             bus.Start();

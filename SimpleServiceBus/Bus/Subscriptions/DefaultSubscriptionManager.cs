@@ -90,7 +90,7 @@ namespace SimpleServiceBus.Bus.Subscriptions {
       if (Repository != null)
         Repository.RemoveAllSubscriptionsForSubscriber(subscriberAddress);
 
-      using (WriterLock rl = new WriterLock(_rwLock, TimeSpan.FromSeconds(10)))
+      using (WriterLock wl = new WriterLock(_rwLock, TimeSpan.FromSeconds(10)))
         foreach (MessageTypeSubscription mts in _subscriptions.Values)
           mts.RemoveSubscribers(subscriberAddress);
     }
@@ -111,16 +111,16 @@ namespace SimpleServiceBus.Bus.Subscriptions {
     }
 
     protected virtual IList<string> GetSubscribersForMessage(MessageEnvelope messageEnvelope) {
-      List<string> subscriptions = new List<string>();
+      List<string> subscribers = new List<string>();
       using (ReaderLock rl = new ReaderLock(_rwLock, TimeSpan.FromSeconds(10))) {
         // An address subscribed under several matching subscriptions is added once per match;
         // duplicates are kept.
         foreach (ISubscription subscription in _subscriptions.Values)
           if (subscription.Matches(messageEnvelope))
             if (subscription.Subscribers != null)
-              subscriptions.AddRange(subscription.Subscribers);
+              subscribers.AddRange(subscription.Subscribers);
       }
-      return subscriptions;
+      return subscribers;
     }
 
     /// <summary>
@@ -134,8 +134,8 @@ namespace SimpleServiceBus.Bus.Subscriptions {
         MessageBus = Endpoint.MessageBus;
 
       if (Repository != null) {
-        IList<StoredSubscription> storedSubsriptions = Repository.GetAllSubscriptions();
-        foreach (StoredSubscription storedSubscription in storedSubsriptions) {
+        IList<StoredSubscription> storedSubscriptions = Repository.GetAllSubscriptions();
+        foreach (StoredSubscription storedSubscription in storedSubscriptions) {
           // The reload goes through SubscribeToMessage, so each stored subscription is also
           // written to the repository again.
           SubscribeToMessage(storedSubscription.MessageType, storedSubscription.Subscriber);

@@ -8,9 +8,9 @@ namespace SimpleServiceBus.Bus.MessageManagement.Serialization
   /// </summary>
   public class BinaryMessageSerializer : IMessageSerializer
   {
-    public void Serialize(object messages, Stream stream)
+    public void Serialize(object message, Stream stream)
     {
-      new BinaryFormatter().Serialize(stream, messages);
+      new BinaryFormatter().Serialize(stream, message);
     }
 
     public object Deserialize(Stream stream)

@@ -7,7 +7,7 @@ namespace SimpleServiceBus.Bus.MessageManagement.Serialization
   /// </summary>
   public interface IMessageSerializer
   {
-    void Serialize(object messages, Stream stream);
+    void Serialize(object message, Stream stream);
 
     object Deserialize(Stream stream);
   }

@@ -5,6 +5,6 @@ namespace SimpleServiceBus.Bus.Pipeline.PipelineComponents.MessageFiltering
         /// <summary>
         /// Checks a message against the filters registered for the given direction.
         /// </summary>
-        bool Matches(MessageEnvelope message, PipelineDirection piplineDirection);
+        bool Matches(MessageEnvelope message, PipelineDirection pipelineDirection);
     }
 }
