@@ -17,12 +17,12 @@ namespace SimpleServiceBus.Tests.Stubs
         public TestBus()
         {
             SentMessages = new List<SentMessage>();
-            PublishedMessages = new List<SentMessage>();
+            PublishedMessages = new PublishedMessageList();
         }
 
         public List<SentMessage> SentMessages { get; private set; }
 
-        public List<SentMessage> PublishedMessages { get; private set; }
+        public PublishedMessageList PublishedMessages { get; private set; }
 
         public SentMessage LastPublished
         {
@@ -86,6 +86,19 @@ namespace SimpleServiceBus.Tests.Stubs
 
         protected override void ShutDownService()
         {
+        }
+    }
+
+    /// <summary>
+    /// Background services publish from their timer threads, so a foreach walks a copy taken
+    /// under the list's lock.
+    /// </summary>
+    public class PublishedMessageList : List<SentMessage>
+    {
+        public new List<SentMessage>.Enumerator GetEnumerator()
+        {
+            lock (this)
+                return new List<SentMessage>(this).GetEnumerator();
         }
     }
 
